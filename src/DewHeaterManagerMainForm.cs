@@ -15,6 +15,7 @@ using System.Windows.Forms;
 using System.Xml;
 using ZedGraph;
 using static PWLib.Notification;
+using Label = System.Windows.Forms.Label;
 
 namespace DewHeaterManager {
     public class DewHeaterManagerMainForm : Form {
