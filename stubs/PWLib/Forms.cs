@@ -62,6 +62,11 @@ namespace PWLibForms {
             control.ForeColor = Fore;
             if (control is LinkLabel link)
                 link.LinkColor = Color.LightSkyBlue;
+            if (control is PropertyGrid grid) {
+                grid.ViewBackColor = grid.HelpBackColor = ButtonBack;
+                grid.ViewForeColor = grid.HelpForeColor = Fore;
+                grid.LineColor = Back;
+            }
             foreach (Control child in control.Controls)
                 ApplyTheme(child);
         }

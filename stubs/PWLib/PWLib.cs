@@ -125,10 +125,14 @@ namespace PWLib {
 
     public static class ProcessUtils {
         /// <summary>
-        /// Hands a file or folder to the desktop (xdg-open under Mono).
+        /// Hands a file or folder to the desktop. Mono's shell execute finds no opener for a
+        /// folder, so there the desktop's xdg-open is called directly.
         /// </summary>
         public static void NavigateTo(string path) {
-            Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+                Process.Start(new ProcessStartInfo("xdg-open", "\"" + path + "\"") { UseShellExecute = false });
+            else
+                Process.Start(new ProcessStartInfo(path) { UseShellExecute = true });
         }
     }
 
