@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -84,6 +85,23 @@ namespace DewHeaterManager.Tests {
 
             Get<Button>("buttonClearGraph").PerformClick();
             Assert.All(Graph.GraphPane.CurveList, c => Assert.Equal(0, c.Points.Count));
+        }
+
+        [Fact]
+        public void TheDataLinkHandsTheDataFolderToTheDesktop() {
+            // A desktop opener that only writes down what it was given.
+            string bin = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            string opened = Path.Combine(bin, "opened");
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
+            Process.Start("chmod", "+x " + Path.Combine(bin, "xdg-open")).WaitForExit();
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + Environment.GetEnvironmentVariable("PATH"));
+            Start();
+
+            var link = Get<LinkLabel>("linkLabelDataLog");
+            typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(link, new object[] { new LinkLabelLinkClickedEventArgs(link.Links[0]) });
+            for (int i = 0; i < 50 && !File.Exists(opened); i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(Path.Combine(PWLib.Paths.ZenbeTroHomeDir, "DewHeaterManager"), File.ReadAllText(opened).Trim());
         }
     }
 }
