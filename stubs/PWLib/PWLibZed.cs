@@ -1,4 +1,5 @@
 // Replacement for the maker's PWLibZed helpers, over ZedGraph's own API.
+using PWLibForms;
 using System.Drawing;
 using ZedGraph;
 
@@ -6,15 +7,15 @@ namespace PWLibZed {
     public static class GraphTheme {
         public static void ApplyDarkMode(ZedGraphControl graph) {
             GraphPane pane = graph.GraphPane;
-            pane.Fill = new Fill(Color.FromArgb(45, 45, 48));
+            pane.Fill = new Fill(WinFormsThemer.Back);
             pane.Chart.Fill = new Fill(Color.FromArgb(30, 30, 30));
             pane.Border.Color = pane.Chart.Border.Color = Color.Gray;
-            pane.Legend.Fill = new Fill(Color.FromArgb(45, 45, 48));
-            pane.Legend.FontSpec.FontColor = Color.Gainsboro;
+            pane.Legend.Fill = new Fill(WinFormsThemer.Back);
+            pane.Legend.FontSpec.FontColor = WinFormsThemer.Fore;
             foreach (Axis axis in new Axis[] { pane.XAxis, pane.YAxis }) {
                 axis.Color = axis.MajorTic.Color = axis.MinorTic.Color = Color.Gray;
                 axis.MajorGrid.Color = Color.DimGray;
-                axis.Title.FontSpec.FontColor = axis.Scale.FontSpec.FontColor = Color.Gainsboro;
+                axis.Title.FontSpec.FontColor = axis.Scale.FontSpec.FontColor = WinFormsThemer.Fore;
             }
             graph.Invalidate();
         }

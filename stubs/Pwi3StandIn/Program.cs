@@ -1,7 +1,7 @@
 // Stand-in for PWI3, the telescope-control program, on its local HTTP interface
 // http://127.0.0.1:55555/. "GET /?" answers the status XML with the temperatures of the file named
 // on the command line (name=value lines, read again at each request, values passed as written);
-// the heater and fan commands are kept and printed, one line each.
+// the heater and fan commands are printed, one line each.
 using System;
 using System.IO;
 using System.Linq;
