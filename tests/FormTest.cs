@@ -66,11 +66,12 @@ namespace DewHeaterManager.Tests {
             var settings = new DewHeaterSettings();
             configure?.Invoke(settings);
             settings.Save();
-            // The log file is named to the second; one start a second keeps them apart.
+            // The log file is named to the second; one start a second keeps them apart. The time is
+            // taken after the form has named its file, so the next start waits past that second.
             while (DateTime.Now.ToString("HHmmss") == _lastStart.ToString("HHmmss"))
                 Thread.Sleep(50);
-            _lastStart = DateTime.Now;
             Form = new DewHeaterManagerMainForm();
+            _lastStart = DateTime.Now;
             beforeShow?.Invoke();
             Form.Show();
         }
@@ -91,6 +92,13 @@ namespace DewHeaterManager.Tests {
 
         protected string Status => Get<TextBox>("textBoxStatus").Text;
 
+        /// <summary>
+        /// The log file that the link names, in the data folder.
+        /// </summary>
+        protected string LogFile => Path.Combine(PWLib.Paths.ZenbeTroHomeDir, "DewHeaterManager", Get<LinkLabel>("linkLabelDataLog").Text.Substring("Data logged to ".Length));
+
+        protected static readonly string WeatherFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Test.Weather.txt");
+
         protected void Tick() {
             typeof(DewHeaterManagerMainForm).GetMethod("timerRefresh_Tick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Form, new object[] { null, EventArgs.Empty });
         }
@@ -105,7 +113,7 @@ namespace DewHeaterManager.Tests {
         /// The weather stand-in reads Test.Weather.txt beside the tests.
         /// </summary>
         protected void ConnectWeather(string temperature, string humidity) {
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Test.Weather.txt"), "Temperature=" + temperature + "\nHumidity=" + humidity + "\n");
+            File.WriteAllText(WeatherFile, "Temperature=" + temperature + "\nHumidity=" + humidity + "\n");
             App.Settings.AscomWeatherDriver = "Test.Weather";
             Get<CheckBox>("checkBoxConnectWeatherDriver").Checked = true;
         }

@@ -59,8 +59,7 @@ namespace DewHeaterManager.Tests {
             Tick();
             Tick();
 
-            string file = Get<LinkLabel>("linkLabelDataLog").Text.Substring("Data logged to ".Length);
-            string[] lines = File.ReadAllLines(Path.Combine(PWLib.Paths.ZenbeTroHomeDir, "DewHeaterManager", file));
+            string[] lines = File.ReadAllLines(LogFile);
             Assert.Equal(3, lines.Length);
             Assert.Equal("Local time,Ambient_EFA,Ambient_DT,Primary,Secondary,Backplate,Humidity,Weather station temperature,Dew point,Heater1,Heater2,Fans,IsRegulating", lines[0]);
             Assert.Equal("8.000,8.200,9.500,20.000,9.000,-999.0,-999.000,-999.000,0,0,1,0", lines[2].Substring(lines[2].IndexOf(',') + 1));

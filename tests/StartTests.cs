@@ -11,9 +11,8 @@ namespace DewHeaterManager.Tests {
             Start();
 
             Assert.StartsWith("Dew Heater Manager ", Form.Text);
-            string link = Get<LinkLabel>("linkLabelDataLog").Text;
-            Assert.Matches(@"^Data logged to TempLog_[-_0-9]+\.csv$", link);
-            Assert.True(File.Exists(Path.Combine(Paths.ZenbeTroHomeDir, "DewHeaterManager", link.Substring("Data logged to ".Length))));
+            Assert.Matches(@"^Data logged to TempLog_[-_0-9]+\.csv$", Get<LinkLabel>("linkLabelDataLog").Text);
+            Assert.True(File.Exists(LogFile));
         }
 
         [Fact]

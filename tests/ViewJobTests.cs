@@ -28,7 +28,7 @@ namespace DewHeaterManager.Tests {
             Start();
             ConnectWeather("20", "50");
             Tick();
-            File.WriteAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Test.Weather.txt"), "Temperature=20\n");
+            File.WriteAllText(WeatherFile, "Temperature=20\n");
             Tick();
             Assert.False(Get<CheckBox>("checkBoxConnectWeatherDriver").Checked);
             Assert.Equal(new[] { "Error updating weather station status" }, Notifications);
