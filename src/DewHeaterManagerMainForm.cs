@@ -349,13 +349,13 @@ namespace DewHeaterManager {
 
             if (checkBoxConnectPwi3.Checked) {
                 try {
-                    String jsonStatus = HttpGetStatus();
+                    String xmlStatus = HttpGetStatus();
 
-                    primary = GetTemperature(jsonStatus, "primary");
-                    ambient = GetTemperature(jsonStatus, "ambient_efa");
-                    secondary = GetTemperature(jsonStatus, "secondary");
-                    backplate = GetTemperature(jsonStatus, "primary_backplate");
-                    ambientDt = GetTemperature(jsonStatus, "ambient_delta_t");
+                    primary = GetTemperature(xmlStatus, "primary");
+                    ambient = GetTemperature(xmlStatus, "ambient_efa");
+                    secondary = GetTemperature(xmlStatus, "secondary");
+                    backplate = GetTemperature(xmlStatus, "primary_backplate");
+                    ambientDt = GetTemperature(xmlStatus, "ambient_delta_t");
 
                     // Valid readings are plotted at the current time, and anything at -100 or
                     // below ends the curve with one gap.
