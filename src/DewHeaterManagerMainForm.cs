@@ -255,8 +255,7 @@ namespace DewHeaterManager {
                 // A decimal comma is read as a point, so "12,5" parses as 12.5 whatever the number
                 // format of the sending side.
                 String text = node.InnerText.Replace(',', '.');
-                var result = StringUtil.ParseDoubleStrict(text);
-                return result;
+                return StringUtil.ParseDoubleStrict(text);
             } catch {
                 return -998;
             }
