@@ -442,22 +442,22 @@ namespace DewHeaterManager {
                     // of 2 C and heater 1 on, the limit becomes 3 C: the heater turns on below 2 C
                     // of margin and stays on until the margin reaches 3 C, so it doesn't chatter
                     // every tick.
-                    double addOnForFansOneOn = 1.0;
+                    double hysteresisC = 1.0;
                     double ambientDeltaFans = App.Settings.FansAmbientDeltaC;
 
                     if (_heater1On) {
-                        dpDeltaM1 += addOnForFansOneOn;
-                        ambientDeltaM1 += addOnForFansOneOn;
+                        dpDeltaM1 += hysteresisC;
+                        ambientDeltaM1 += hysteresisC;
                     }
                     if (_heater2On) {
-                        dpDeltaM2 += addOnForFansOneOn;
-                        ambientDeltaM2 += addOnForFansOneOn;
+                        dpDeltaM2 += hysteresisC;
+                        ambientDeltaM2 += hysteresisC;
                     }
 
                     // For the fans the margin is raised while they are off, so the fans need 1 C
                     // more before starting than they need to keep running.
                     if (!_fansOn) {
-                        ambientDeltaFans += addOnForFansOneOn;
+                        ambientDeltaFans += hysteresisC;
                     }
 
                     bool heaterOn1 = false;
